@@ -13,6 +13,13 @@ namespace Telviro.Common.AppFramework.Applications
 	public class CApplicationCoreConfig
 	{
 		#region Constructors
+		/// <summary>
+		/// The default encoding Windows-1250 needs the code-pages provider.
+		/// </summary>
+		static CApplicationCoreConfig()
+		{
+			Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+		}
 		public CApplicationCoreConfig( CConfigDefault i_oConfig)
 		{	
 			CUfxAssert.IsNotNull( i_oConfig);
