@@ -166,6 +166,7 @@ namespace Telviro.Common.AppFramework.Applications.Tests
 			Assert.Contains("Configuration type Other does not match the expected type Test", ReadLog());
 
 			WriteConfig(i_sVersion: "9");
+			m_oCommandLine = new CCommandLineCore();
 			Assert.Equal(0, Run(null));
 		}
 

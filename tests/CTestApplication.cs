@@ -156,11 +156,11 @@ namespace Telviro.Common.AppFramework.Applications.Tests
 		protected int Run(Action<CTestApplication> i_oSetUp, params string[] i_sarrArgs)
 		{
 			return new CTestEntryPoint(oChannel =>
-				{
+			{
 				m_oApplication = new CTestApplication(oChannel, m_sExpectedVersion, m_oSecurityData, m_oCommandLine);
 				i_oSetUp?.Invoke(m_oApplication);
 				return m_oApplication;
-				}).RunArgs(i_sarrArgs);
+			}).RunArgs(i_sarrArgs);
 		}
 
 		protected string ReadLog(string i_sName = "Test")
