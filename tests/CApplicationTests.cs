@@ -260,9 +260,9 @@ namespace Telviro.Common.AppFramework.Applications.Tests
 			WriteConfig();
 			string sDate = i_sBetaMsgOff == "today" ? DateTime.Now.ToString("yyyyMMdd") : i_sBetaMsgOff;
 			Assert.Equal(0, Run(oApp => oApp.m_bBetaMessage = i_bApplicationSwitch, sDate == null ? new string[0] : new[] { "-betamsgoff=" + sDate }));
-			bool bShown = i_bShown && !CCommonSourceVersionStatus.p_bIsReleaseVersion;
-			Assert.Equal(bShown, m_oOut.ToString().Contains("beta build"));
-			Assert.Contains("Beta build of the base libraries", ReadLog());
+			bool bDebug = !CCommonSourceVersionStatus.p_bIsReleaseVersion;
+			Assert.Equal(i_bShown && bDebug, m_oOut.ToString().Contains("beta build"));
+			Assert.Equal(bDebug, ReadLog().Contains("Beta build of the base libraries"));
 		}
 		#endregion
 	}
