@@ -138,19 +138,19 @@ namespace Telviro.Common.AppFramework.Applications
 			}
 
 			nHlp= i_oConfig.GetInt_Optional("AppLog/@FileSizeLimit", m_oDefaultConfig.m_nAppLogFileSizeLimit);
-			if(nHlp < 0)
+			if(nHlp < 0 || nHlp > int.MaxValue/(1024*1024))
 			{
 				io_oLog.LogError("IDS_Error_CApplicationCoreConfig_ConfigurationAppLog_InvalidFileSizeLimit_1",nHlp);
 				return false;
 			}
 			// The configured value is in megabytes and is stored in bytes, e.g. 10 becomes
-			// 10*1024*1024 = 10485760; a value above 2047 overflows int.
+			// 10*1024*1024 = 10485760; a value above 2047 would overflow int and is refused above.
 			m_nAppLogFileSizeLimit=nHlp*1024*1024;	// z MB na B
 
 			m_bAppLogEconomicMode=i_oConfig.GetYesNo_Optional("AppLog/@LogEconoMode", m_oDefaultConfig.m_bAppLogEconoMode);
 
 			nHlp= i_oConfig.GetInt_Optional("Logs/@FileSizeLimit", m_oDefaultConfig.m_nLogsFileSizeLimit);
-			if(nHlp < 0)
+			if(nHlp < 0 || nHlp > int.MaxValue/(1024*1024))
 			{
 				io_oLog.LogError("IDS_Error_CApplicationCoreConfig_ConfigurationAppLog_InvalidFileSizeLimit_1",nHlp);
 				return false;
@@ -221,7 +221,7 @@ namespace Telviro.Common.AppFramework.Applications
 			CUfxAssert.IsNotNull( io_oLog);
 			CUfxAssert.StringNotEmpty( i_sLogLevel);
 
-			string sHlp=i_sLogLevel.ToLower();
+			string sHlp=i_sLogLevel.ToLowerInvariant();
 			switch( sHlp)
 			{
 				case "low": m_eMessageLevel=EAppLog_MessageLevel.eLow;break;

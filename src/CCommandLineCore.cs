@@ -205,7 +205,7 @@ public class CCommandLineCore
 
 		// Names are matched case-insensitively, so "Config" and "CONFIG" both select the config
 		// case.
-		switch (i_oArgument.p_sName.ToLower())
+		switch (i_oArgument.p_sName.ToLowerInvariant())
 			{
 			case "config":
 				{
