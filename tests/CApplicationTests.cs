@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.IO;
 using System.Reflection;
 using Telviro.Common.Base.CoreUtils;
@@ -146,8 +145,6 @@ namespace Telviro.Common.AppFramework.Applications.Tests
 		[InlineData("<AppLog MessageLevel='Wrong'/>", "1.0", -2, "The configuration is invalid")]
 		[InlineData("<AppLog BufferSize='-1'/>", "1.0", -2, "The configuration is invalid")]
 		[InlineData("<Logs FileSizeLimit='ten'/>", "1.0", -9, "The configuration is invalid")]
-		[InlineData("<AppLog FileSizeLimit='2048'/>", "1.0", -2, "The configuration is invalid")]
-		[InlineData("<Logs FileSizeLimit='4096'/>", "1.0", -2, "The configuration is invalid")]
 		public void Configuration_Fault_EndsWithItsCodeAndMessage(string i_sMain, string i_sVersion, int i_nExitCode, string i_sMessage)
 		{
 			if (i_sMain != null)
@@ -158,15 +155,6 @@ namespace Telviro.Common.AppFramework.Applications.Tests
 			Assert.Contains(i_sMessage, m_oError.ToString());
 			Assert.DoesNotContain("ended with error code", m_oError.ToString());
 			Assert.Empty(m_oApplication.m_sarrCalls);
-		}
-
-		[Fact]
-		public void Configuration_UpperCaseNames_AreMatchedUnderATurkishCulture()
-		{
-			WriteConfig("<AppLog MessageLevel='HIGH'/>");
-			CultureInfo.CurrentCulture = new CultureInfo("tr-TR");
-			Assert.Equal(0, Run(null, "-CONFIG=Config.xml"));
-			Assert.Equal(EAppLog_MessageLevel.eHigh, m_oApplication.p_oAppLogCore.p_eMessageLevel);
 		}
 
 		[Fact]

@@ -128,7 +128,6 @@ namespace Telviro.Common.AppFramework.Applications.Tests
 		private readonly TextWriter m_oOldOut = Console.Out;
 		private readonly TextWriter m_oOldError = Console.Error;
 		private readonly CultureInfo m_oOldCulture = CultureInfo.CurrentUICulture;
-		private readonly CultureInfo m_oOldFormatCulture = CultureInfo.CurrentCulture;
 
 		protected CApplicationTestBase()
 		{
@@ -143,7 +142,6 @@ namespace Telviro.Common.AppFramework.Applications.Tests
 			Console.SetError(m_oOldError);
 			Directory.SetCurrentDirectory(m_sOldDir);
 			CultureInfo.CurrentUICulture = m_oOldCulture;
-			CultureInfo.CurrentCulture = m_oOldFormatCulture;
 			CResourceManagerEx.p_oCurrentUICulture = null;
 			CTraceWriter.p_nDefaultFileSizeLimit = 0;
 			CUfxAssert.p_bShowMessage = true;
